@@ -1,0 +1,49 @@
+using System;
+using System.Web;
+using System.Web.Security;
+using System.Web.UI;
+using System.Web.UI.HtmlControls;
+using System.Web.UI.WebControls;
+using System.Web.UI.WebControls.WebParts;
+using System.Web.Services;
+using System.Web.Services.Protocols;
+
+using MqCenUtilsNET;
+using MqUtilsNET;
+
+using MqCensusWeb65;
+
+using MqCenX20;
+
+using MqCenInt;
+using MqCensusWeb;
+
+
+namespace MqWebAPI
+{
+    /// <summary>
+    /// Summary description for AdminService
+    /// </summary>
+    [WebService(Namespace = "http://tempuri.org/")]
+    [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
+    [System.ComponentModel.ToolboxItem(false)]
+    public class AdminService : System.Web.Services.WebService
+    {
+
+        [WebMethod]
+        public bool MigrateChoices(string sProject, int iFieldID, string sMigrateToChoiceTable, int iDSTypeTargetChoiceTable)
+        {
+            try
+			{
+			    return true;
+			}
+			catch ( Exception ex )
+			{
+			    MqEventLog.LogError(ex);
+			    return false;
+			}
+        }
+
+    }
+
+}
