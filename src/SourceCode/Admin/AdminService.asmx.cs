@@ -11,12 +11,10 @@ using System.Web.Services.Protocols;
 using MqCenUtilsNET;
 using MqUtilsNET;
 
-using MqCensusWeb65;
 
 using MqCenX20;
 
 using MqCenInt;
-using MqCensusWeb;
 
 
 namespace MqWebAPI

@@ -12,12 +12,10 @@ using MqCenUtilsNET;
 using MqUtilsNET;
 using MqCenCore;
 
-using MqCensusWeb65;
 
 using MqCenX20;
 
 using MqCenInt;
-using MqCensusWeb;
 
 namespace MqWebAPI
 {

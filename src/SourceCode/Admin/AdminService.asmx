@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="AdminService.asmx.cs" Class="MqWebAPI.AdminService" %>

@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="AssetService.asmx.cs" Class="MqWebAPI.AssetService" %>

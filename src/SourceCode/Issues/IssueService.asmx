@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="IssueService.asmx.cs" Class="MqWebAPI.IssueService" %>
