@@ -1,5 +1,5 @@
 // Stand-in for Census's MqCenInt and MqCenX20 (and the COM Scripting runtime), which are the maker's and can't be had.
-// Projects come from the session file; records and assets live in memory for the life of the web application.
+// Projects come from the session file; records, choice tables and assets live in memory for the life of the web application.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -74,11 +74,14 @@ namespace MqCenX20
     public class CMqProject
     {
         static readonly Dictionary<string, CMqRecord> records = new Dictionary<string, CMqRecord>();
+        static readonly Dictionary<Tuple<string, int>, Tuple<string, int>> choiceTables = new Dictionary<Tuple<string, int>, Tuple<string, int>>();
         readonly CMqCenApp app;
+        readonly string name;
 
         internal CMqProject(CMqCenApp app, string name)
         {
             this.app = app;
+            this.name = name;
             lock ( records )
             {
                 if ( !records.ContainsKey(name) )
@@ -90,6 +93,16 @@ namespace MqCenX20
         }
 
         public CMqRecord Record { get; }
+
+        // Points field fieldID's choices at the choice table tableName of data-source type dsType.
+        public bool MigrateChoices(int fieldID, string tableName, int dsType)
+        {
+            lock ( choiceTables )
+            {
+                choiceTables[Tuple.Create(name, fieldID)] = Tuple.Create(tableName, dsType);
+            }
+            return true;
+        }
 
         public void CloseProject()
         {

@@ -111,4 +111,12 @@ public class ServiceTests
         Assert.Equal("Security_Type=3;tName=" + Uri.EscapeDataString(name), Issue("GetInfo", $"ID={id}|fields=Security_Type;tName", "Users&Contacts"));
         Assert.Equal("0", Call("Users/UserService.asmx/CreateCompany", "adminUsername=admin|adminPassword=wrong|newCompanyName=X|companyDetails=|pwdIsEncrypted=false"));
     }
+
+    [Fact]
+    public void MigrateChoices_SucceedsOnlyForAListedProject()
+    {
+        const string args = "|iFieldID=4|sMigrateToChoiceTable=Regions|iDSTypeTargetChoiceTable=1";
+        Assert.Equal("true", Call("Admin/AdminService.asmx/MigrateChoices", "sProject=Support" + args));
+        Assert.Equal("false", Call("Admin/AdminService.asmx/MigrateChoices", "sProject=Nowhere" + args));
+    }
 }

@@ -33,7 +33,15 @@ namespace MqWebAPI
         {
             try
 			{
-			    return true;
+			    IMqCenApp objSession = new CMqCenApp();
+			    object strProject = sProject;
+			    bool useServerFiles = false;
+			    objSession.OpenProject(ref strProject, ref useServerFiles);
+
+			    bool rtnVal = objSession.CurrentProject.MigrateChoices(iFieldID, sMigrateToChoiceTable, iDSTypeTargetChoiceTable);
+
+			    objSession.CurrentProject.CloseProject();
+			    return rtnVal;
 			}
 			catch ( Exception ex )
 			{
