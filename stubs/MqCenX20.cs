@@ -15,11 +15,6 @@ namespace MqCenInt
         MqCenX20.CMqProject CurrentProject { get; }
     }
 
-    public interface IMqAsset
-    {
-        bool Revoke(int assetID, int assignType, int revokeFrom);
-    }
-
     public interface IMqLogonInfo
     {
         string LogonName { set; }
@@ -141,7 +136,7 @@ namespace MqCenX20
         }
     }
 
-    public class CMqAsset : IMqAsset
+    public class CMqAsset
     {
         static readonly Dictionary<int, HashSet<Tuple<int, int>>> assets = new Dictionary<int, HashSet<Tuple<int, int>>>();
         IMqCenApp app;

@@ -71,8 +71,7 @@ namespace MqWebAPI
                 IMqCenApp objSession = OpenSession(Username, Password, pwdIsEncrypted);
                 CMqAsset asset = new CMqAsset();
                 asset.Initialize(objSession);
-                IMqAsset assetInt = (IMqAsset)asset;
-                return assetInt.Revoke(AssetID, AssignType, RevokeFrom);
+                return asset.Revoke(AssetID, AssignType, RevokeFrom);
             }
             catch ( Exception ex )
             {
@@ -96,7 +95,7 @@ namespace MqWebAPI
 
                 sessionCore.OpenSession(userName, password, ASPNetCenSessionFile, HttpContext.Current.Session, true);
 
-                return (IMqCenApp)sessionCore.Session;
+                return sessionCore.Session;
             }
             catch ( Exception ex )
             {

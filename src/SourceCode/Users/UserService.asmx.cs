@@ -91,9 +91,7 @@ namespace MqWebAPI
 
         IMqLogonInfo GetLogonInfo(string userName, string password, IMqAuthParams authParams)
         {
-            CMqLogonInfo logonInfo = new CMqLogonInfo();
-
-            IMqLogonInfo objLogonInfo = (IMqLogonInfo)logonInfo;
+            IMqLogonInfo objLogonInfo = new CMqLogonInfo();
 
             objLogonInfo.LogonName = userName;
             objLogonInfo.Password = password;
@@ -117,7 +115,7 @@ namespace MqWebAPI
 
                 sessionCore.OpenSession(userName, password, ASPNetCenSessionFile, HttpContext.Current.Session, true);
 
-                return (IMqCenApp)sessionCore.Session;
+                return sessionCore.Session;
             }
             catch ( Exception ex )
             {
