@@ -48,9 +48,8 @@ namespace MqWebAPI
                 string recDataString =
                     "Security_Type=" + SEC_TYPE_COMPANY + ";" +
                     "tName=" + Uri.EscapeDataString(companyName ?? string.Empty);
-                string outputString = recDataString;
                 bool urlDecode = true;
-                int companyID = usersProj.Record.Add(ref outputString, ref urlDecode);
+                int companyID = usersProj.Record.Add(ref recDataString, ref urlDecode);
                 return companyID;
             }
             catch ( Exception ex )
@@ -128,8 +127,7 @@ namespace MqWebAPI
         {
             Scripting.Dictionary authMgrColl = objAuthMgr.LoadAuthPropertyColl("", authenticationID, null);
 
-            object authenticationIDPlaceholder = authenticationID;
-            if ( authMgrColl.Exists(authenticationIDPlaceholder) )
+            if ( authMgrColl.Exists(authenticationID) )
             {
                 Array authPropValueArray = (Array)authMgrColl.Items();
                 Array authPropNameArray = (Array)authMgrColl.Keys();
